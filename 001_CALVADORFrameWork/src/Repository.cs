@@ -60,7 +60,7 @@ namespace CALVADOR.FrameWork
             return TryCatch(() =>
             {
                 // Setting Deleted attaches a detached entity, so t must carry its key values.
-                Entry<T>(t).State = System.Data.EntityState.Deleted;
+                Entry<T>(t).State = EntityState.Deleted;
                 Query.Remove(t);
                 return SaveChanges();
             });
@@ -110,7 +110,7 @@ namespace CALVADOR.FrameWork
 
             return TryCatch(() =>
             {
-                Entry<T>(t).State = System.Data.EntityState.Added;
+                Entry<T>(t).State = EntityState.Added;
                 T entity = Query.Add(t);
                 // After saving, store-generated keys are filled in on the returned entity, which
                 // is t itself.
@@ -155,7 +155,7 @@ namespace CALVADOR.FrameWork
 
             return TryCatch(() =>
             {
-                Entry<T>(t).State = System.Data.EntityState.Added;
+                Entry<T>(t).State = EntityState.Added;
                 Query.Add(t);
                 return SaveChanges();
             });
@@ -245,7 +245,6 @@ namespace CALVADOR.FrameWork
             }
             // Table names follow class names without pluralizing.
             modelBuilder.Conventions.Remove<System.Data.Entity.ModelConfiguration.Conventions.PluralizingTableNameConvention>();
-            modelBuilder.Conventions.Remove<System.Data.Entity.Infrastructure.IncludeMetadataConvention>();
             base.OnModelCreating(modelBuilder);
         }
     }

@@ -1,0 +1,9 @@
+namespace CALVADOR.FrameWork.Query
+{
+    /// <summary>
+    /// 查询服务基接口
+    /// </summary>
+    public interface IQuery
+    {
+    }
+}
