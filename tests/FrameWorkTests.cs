@@ -14,6 +14,7 @@ namespace CALVADOR.Tests
     /// <summary>
     /// 不需要数据库和请求的部分
     /// </summary>
+    [Collection("database")]
     public class FrameWorkTests
     {
         [Fact]

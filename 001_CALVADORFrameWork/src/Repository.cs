@@ -77,9 +77,8 @@ namespace CALVADOR.FrameWork
 
             return TryCatch(() =>
             {
-                // Each item must already be tracked by this context, because DbSet.Remove does not
-                // attach a detached entity.
-                list.ForEach(item => Query.Remove(item));
+                // Setting Deleted attaches a detached item, so each item must carry its key values.
+                list.ForEach(item => Entry<T>(item).State = EntityState.Deleted);
                 return SaveChanges();
             });
         }
@@ -166,8 +165,9 @@ namespace CALVADOR.FrameWork
         {
             return TryCatch(() =>
             {
-                // t must already be tracked by this context. Only changes this context has
-                // recorded are written.
+                // Marking t modified attaches it when this context did not load it, and writes all
+                // of its properties.
+                Entry<T>(t).State = EntityState.Modified;
                 return SaveChanges();
             });
         }

@@ -140,6 +140,12 @@ namespace SqlServerStandIn
                     if (upper(next(i)) == "(")
                         i = close(next(i));
                 }
+                else if (u == "CAST" && (prev == "THEN" || prev == "ELSE") && Regex.IsMatch(string.Concat(tokens.Skip(i + 1).Take(7)), @"^\(\s*[01]\s+as\s+bit\s*\)$", RegexOptions.IgnoreCase))
+                {
+                    // CASE 中的 bit 常量写成一字节的 blob，结果列据此报为 bit
+                    sb.Append("x'0" + tokens[next(next(i))] + "'");
+                    i = close(next(i));
+                }
                 else if (u == "SCOPE_IDENTITY")
                     sb.Append("last_insert_rowid");
                 else if (u == "@@ROWCOUNT")

@@ -148,7 +148,6 @@ namespace SqlServerStandIn
 
         private void Send(byte[] data)
         {
-            if (Environment.GetEnvironmentVariable("STANDIN_DEBUG") != null) Console.Error.WriteLine(BitConverter.ToString(data));
             int chunk = packetSize - 8, offset = 0;
             byte id = 1;
             do
