@@ -20,7 +20,7 @@ namespace CALVADOR.Tests
     {
         public StandIn()
         {
-            var server = new TdsServer(Path.Combine(Path.GetTempPath(), "calvador-tests-" + Guid.NewGuid().ToString("N") + ".db"));
+            var server = new TdsServer(Path.Combine(Path.GetTempPath(), "calvador-tests-14331.db"));
             server.RunScript(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
             server.Start(IPAddress.Loopback, 14331);
             foreach (var type in Assembly.Load("CALVADOR.Model").GetBaseClass().Where(t => t.IsSubclassOf(typeof(BaseEntity))))

@@ -194,6 +194,9 @@ namespace SqlServerStandIn
                     case 0x07:
                         BulkLoad(r, w);
                         break;
+                    case 0x06: // attention（SqlBulkCopy 结束时总会发送）
+                        w.Done(0xFD, 0x20, 0, 0);
+                        break;
                     default:
                         Console.Error.WriteLine("stand-in: unknown packet type 0x{0:X2}", type);
                         w.Done(0xFD, 0, 0, 0);

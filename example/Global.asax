@@ -1,0 +1,1 @@
+<%@ Application Inherits="CALVADOR.Example.MvcApplication" Language="C#" %>
