@@ -93,14 +93,13 @@ namespace CALVADOR.Tests
             var ids = Messages(tag);
             var grid = new GridAction
             {
-                filters = FilterFactory.Create(tag + "~startswith~" + tag + "~string|CreateTime~greaterorequal~2024-03-01~datetime|Id~lessorequal~" + ids[4] + "~int"),
+                filters = FilterFactory.Create("Content~startswith~" + tag + "~string|CreateTime~greaterorequal~2024-03-01~datetime|Id~lessorequal~" + ids[4] + "~int"),
                 orderName = "IP",
                 orderType = "asc",
                 dicOrder = new Dictionary<string, string> { { "CreateTime", "desc" } },
                 pageIndex = 2,
                 pageSize = 2,
             };
-            grid.filters[0].propertyName = "Content";
             var service = DependencyResolver.Current.GetService<ISearchService>();
 
             Assert.Equal(new[] { ids[4], ids[0] }, service.Search<MessageEntity>(grid).Select(m => m.Id));
