@@ -17,7 +17,14 @@ namespace CALVADOR.Example
         {
             RouteTable.Routes.MapRoute("Default", "{controller}/{action}", new { controller = "Message", action = "Grid" });
             DependencyResolver.SetResolver(new ServiceResolver());
-            // 关闭各实体的数据库初始化（表由 schema.sql 建好）
+            TurnOffInitialization();
+        }
+
+        /// <summary>
+        /// 关闭各实体的数据库初始化（表由 schema.sql 建好），须在首次使用仓储之前调用
+        /// </summary>
+        public static void TurnOffInitialization()
+        {
             foreach (var type in Assembly.Load("CALVADOR.Model").GetBaseClass().Where(t => t.IsSubclassOf(typeof(BaseEntity))))
                 ((BaseEntity)Activator.CreateInstance(type)).Excute();
         }

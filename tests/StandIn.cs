@@ -2,10 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using CALVADOR.FrameWork;
-using CALVADOR.FrameWork.Extensions;
+using CALVADOR.Example;
 using CALVADOR.Model;
 using SqlServerStandIn;
 using Xunit;
@@ -23,13 +22,11 @@ namespace CALVADOR.Tests
             var server = new TdsServer(Path.Combine(Path.GetTempPath(), "calvador-tests-14331.db"));
             server.RunScript(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
             server.Start(IPAddress.Loopback, 14331);
-            foreach (var type in Assembly.Load("CALVADOR.Model").GetBaseClass().Where(t => t.IsSubclassOf(typeof(BaseEntity))))
-            {
-                ((BaseEntity)Activator.CreateInstance(type)).Excute();
-                // 测试中 HttpRuntime 一经使用，ConfigurationManager 便改读站点的 Web.config（这里没有），
-                // 所以在任何测试之前读出 App.config 中的连接字符串
+            MvcApplication.TurnOffInitialization();
+            // 测试中 HttpRuntime 一经使用，ConfigurationManager 便改读站点的 Web.config（这里没有），
+            // 所以在任何测试之前读出 App.config 中的连接字符串
+            foreach (var type in typeof(BaseEntity).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseEntity))))
                 RuntimeHelpers.RunClassConstructor(typeof(Repository<>).MakeGenericType(type).TypeHandle);
-            }
             RuntimeHelpers.RunClassConstructor(typeof(CommonService).TypeHandle);
         }
     }
