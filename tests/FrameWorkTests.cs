@@ -28,14 +28,14 @@ namespace CALVADOR.Tests
         }
 
         [Fact]
-        public void FilterFactory_parses_rules_and_stops_at_a_malformed_one()
+        public void FilterFactory_parses_rules_and_skips_a_malformed_one()
         {
             var rules = FilterFactory.Create("Content~contains~hi~string|Id~greater~3~int|IsTop~equal~true~bool|CreateTime~less~2024-01-02~datetime");
             Assert.Equal(new[] { "Content", "Id", "IsTop", "CreateTime" }, rules.Select(r => r.propertyName));
             Assert.Equal(new object[] { "hi", 3, true, new DateTime(2024, 1, 2) }, rules.Select(r => r.propertyValue));
             Assert.Equal("greater", rules[1].propertyType);
 
-            Assert.Single(FilterFactory.Create("Id~equal~1~int|broken|Id~equal~2~int"));
+            Assert.Equal(new object[] { 1, 2 }, FilterFactory.Create("Id~equal~1~int|broken|Id~equal~2~int").Select(r => r.propertyValue));
             Assert.Empty(FilterFactory.Create(null));
         }
 

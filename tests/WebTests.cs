@@ -72,12 +72,12 @@ namespace CALVADOR.Tests
         }
 
         [Fact]
-        public void GetUserIp_prefers_X_Forwarded_For_then_REMOTE_ADDR_and_rejects_what_is_no_IPv4_address()
+        public void GetUserIp_takes_REMOTE_ADDR_and_the_last_X_Forwarded_For_address_only_from_a_local_proxy()
         {
             Assert.Equal("203.0.113.7", IpOf("127.0.0.1", "203.0.113.7"));
-            Assert.Equal("10.0.0.5", IpOf("10.0.0.5", null));
-            Assert.Equal("1.1.1.1", IpOf("10.0.0.5", "203.0.113.7, 10.0.0.1"));
-            Assert.Equal("1.1.1.1", IpOf("::1", null));
+            Assert.Equal("10.0.0.1", IpOf("::1", "203.0.113.7, 10.0.0.1"));
+            Assert.Equal("198.51.100.20", IpOf("198.51.100.20", "203.0.113.7"));
+            Assert.Equal("2001:db8::5", IpOf("2001:db8::5", null));
             Assert.Equal("1.1.1.1", IpOf("1.2.3.4567", null));
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Web;
 
 namespace CALVADOR.FrameWork
@@ -18,29 +19,22 @@ namespace CALVADOR.FrameWork
             string[] temp;
             bool isErrorIP = false;
 
-            if (HttpContext.Current.Request.ServerVariables["HTTP_X_ForWARDED_For"] == null)
+            IPAddress address;
+            //只信任本机（回环地址）上的代理转来的 X-Forwarded-For，并取该代理追加在末尾的地址
+            if (HttpContext.Current.Request.ServerVariables["HTTP_X_ForWARDED_For"] == null
+                || !IPAddress.TryParse(HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"], out address)
+                || !IPAddress.IsLoopback(address))
             {
                 ip = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"].ToString();
             }
             else
             {
-                ip = HttpContext.Current.Request.ServerVariables["HTTP_X_ForWARDED_For"].ToString();
+                temp = HttpContext.Current.Request.ServerVariables["HTTP_X_ForWARDED_For"].ToString().Split(',');
+                ip = temp[temp.Length - 1].Trim();
             }
-            if (ip.Length > 15)
+            //IPv4 与 IPv6 地址均可
+            if (!IPAddress.TryParse(ip, out address))
                 isErrorIP = true;
-            else
-            {
-                temp = ip.Split('.');
-                if (temp.Length == 4)
-                {
-                    for (int i = 0; i < temp.Length; i++)
-                    {
-                        if (temp[i].Length > 3) isErrorIP = true;
-                    }
-                }
-                else
-                    isErrorIP = true;
-            }
 
             //若未匹配到IP，返回测试IP为：1.1.1.1
             if (isErrorIP)

@@ -27,7 +27,7 @@ namespace CALVADOR.FrameWork.Query
                 {
                     string[] filterRule = filter.Split('~');
                     if (filterRule.Length != 4)
-                        break;
+                        continue;
 
                     if (filterRule.Length > 0)
                     {
