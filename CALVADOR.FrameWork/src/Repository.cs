@@ -235,12 +235,12 @@ namespace CALVADOR.FrameWork
             Assembly assembly = Assembly.Load("CALVADOR.Model");
             // GainGeneric yields only types whose base is generic, so GetGenericTypeDefinition
             // cannot throw here.
-            var WillBeRegisteredEntityType = assembly.GainGeneric().Where(g => g.BaseType.GetGenericTypeDefinition() == typeof(System.Data.Entity.ModelConfiguration.EntityTypeConfiguration<>));
-            foreach (var entitys in WillBeRegisteredEntityType)
+            var configurationTypes = assembly.GainGeneric().Where(g => g.BaseType.GetGenericTypeDefinition() == typeof(System.Data.Entity.ModelConfiguration.EntityTypeConfiguration<>));
+            foreach (var configurationType in configurationTypes)
             {
                 // dynamic lets Configurations.Add bind to the concrete entity type at runtime.
                 // Each configuration class needs a public parameterless constructor.
-                dynamic configurationInstance = Activator.CreateInstance(entitys);
+                dynamic configurationInstance = Activator.CreateInstance(configurationType);
                 modelBuilder.Configurations.Add(configurationInstance);
             }
             // Table names follow class names without pluralizing.

@@ -113,12 +113,12 @@ namespace CALVADOR.FrameWork.Query
                     if (item.propertyName.IndexOf('.') > -1)
                     {
                         string[] names = item.propertyName.Split('.');
-                        int n_length = names.Length - 1;
-                        for (int i = 0; i < n_length; i++)
+                        int lastIndex = names.Length - 1;
+                        for (int i = 0; i < lastIndex; i++)
                         {
                             ownerType = ownerType.GetProperty(names[i]).PropertyType;
                         }
-                        pi = ownerType.GetProperty(names[n_length]);
+                        pi = ownerType.GetProperty(names[lastIndex]);
                     }
                     else
                         pi = ownerType.GetProperty(item.propertyName);

@@ -12,11 +12,11 @@ namespace CALVADOR.FrameWork.Query
             this.filterParameterName = "filterAction";         
         }
 
-        private string n;
+        private string parameterName;
         public string filterParameterName
         {
-            get { return n; }
-            set { n = value; }
+            get { return parameterName; }
+            set { parameterName = value; }
         }
 
         public override void OnActionExecuting(ActionExecutingContext filterContext)

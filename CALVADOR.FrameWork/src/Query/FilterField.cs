@@ -32,14 +32,14 @@ namespace CALVADOR.FrameWork.Query
             set { this.type = value; }
         }
 
-        private string qt;
+        private string queryType;
         /// <summary>
         /// and / or
         /// </summary>
         public string qureyType
         {
-            get { return this.qt; }
-            set { this.qt = value; }
+            get { return this.queryType; }
+            set { this.queryType = value; }
         }
     }
 }

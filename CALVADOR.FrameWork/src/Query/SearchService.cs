@@ -49,8 +49,8 @@ namespace CALVADOR.FrameWork.Query
 
             // Example: pageIndex 3 and pageSize 20 skip 40 rows and take 20. pageIndex 1 skips
             // none.
-            int toatal = (filterAction.pageIndex - 1) * filterAction.pageSize;
-            return query.Skip(toatal).Take(filterAction.pageSize);
+            int skip = (filterAction.pageIndex - 1) * filterAction.pageSize;
+            return query.Skip(skip).Take(filterAction.pageSize);
 
         }
 
