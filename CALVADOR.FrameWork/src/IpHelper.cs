@@ -17,11 +17,10 @@ namespace CALVADOR.FrameWork
         {
             string ip;
             string[] temp;
-            bool isErrorIP = false;
 
             IPAddress address;
             //只信任本机（回环地址）上的代理转来的 X-Forwarded-For，并取该代理追加在末尾的地址
-            if (HttpContext.Current.Request.ServerVariables["HTTP_X_ForWARDED_For"] == null
+            if (HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"] == null
                 || !IPAddress.TryParse(HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"], out address)
                 || !IPAddress.IsLoopback(address))
             {
@@ -29,15 +28,11 @@ namespace CALVADOR.FrameWork
             }
             else
             {
-                temp = HttpContext.Current.Request.ServerVariables["HTTP_X_ForWARDED_For"].ToString().Split(',');
+                temp = HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"].Split(',');
                 ip = temp[temp.Length - 1].Trim();
             }
-            //IPv4 与 IPv6 地址均可
+            //IPv4 与 IPv6 地址均可；若未匹配到IP，返回测试IP为：1.1.1.1
             if (!IPAddress.TryParse(ip, out address))
-                isErrorIP = true;
-
-            //若未匹配到IP，返回测试IP为：1.1.1.1
-            if (isErrorIP)
                 return "1.1.1.1";
 
             return ip;

@@ -23,12 +23,8 @@ namespace CALVADOR.FrameWork.Query
         {
             //filterAction
             IDictionary<string, object> parameters = filterContext.ActionParameters;
-            bool filter = false;
-         
-            if (parameters.ContainsKey(this.filterParameterName))
-                filter = true;
 
-            if (filter)
+            if (parameters.ContainsKey(this.filterParameterName))
             {
                 GridAction ga = new GridAction();
                 ga.pageIndex = filterContext.Controller.ValueOf<int>("page");

@@ -15,11 +15,8 @@ namespace CALVADOR.FrameWork.Query
         /// </summary>
         public static T ValueOf<T>(this ControllerBase controller, string key)
         {
-            ValueProviderResult val;
-            bool flag = true;
-            val = controller.ValueProvider.GetValue(key);
-            flag = val != null;
-            if (flag)
+            ValueProviderResult val = controller.ValueProvider.GetValue(key);
+            if (val != null)
             {
                 // Parsing uses the current culture, so "1,5" and "1.5" read differently across
                 // cultures.
